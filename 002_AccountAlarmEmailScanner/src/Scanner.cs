@@ -1,4 +1,4 @@
-using AbLog.Interfaces;
+using AbLog.Commons.Interfaces;
 using AccountAlarm.Common.Global;
 using AccountAlarm.Common.Model;
 using AccountAlarm.HaveIBeenPwnedApi;

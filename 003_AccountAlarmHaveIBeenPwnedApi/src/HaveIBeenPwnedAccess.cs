@@ -16,6 +16,11 @@ namespace AccountAlarm.HaveIBeenPwnedApi
         private static readonly Object _accessLock = new object();
         private static HaveIBeenPwnedAccess _instance;
 
+        /// <summary>
+        /// The service's base address, read on every call from ACCOUNTALARM_API_V2_URL.
+        /// </summary>
+        private static string BaseUrl => Environment.GetEnvironmentVariable("ACCOUNTALARM_API_V2_URL") ?? "https://haveibeenpwned.com/api/v2/";
+
         private HaveIBeenPwnedAccess ()
         {
 
@@ -52,7 +57,7 @@ namespace AccountAlarm.HaveIBeenPwnedApi
         public List<HaveIBeenPwnedModel> GetResultsForMail(string mail)
         {
             // The address is appended to the path as given, without URL encoding.
-            string reqString = "https://haveibeenpwned.com/api/v2/breachedaccount/" + mail;
+            string reqString = BaseUrl + "breachedaccount/" + mail;
             try
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(reqString);
@@ -132,7 +137,7 @@ namespace AccountAlarm.HaveIBeenPwnedApi
 
         public List<HaveIBeenPwnedModel> GetAllBreaches()
         {
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://haveibeenpwned.com/api/v2/breaches");
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(BaseUrl + "breaches");
             req.UserAgent = "Pwnage-Checker-For-iOS";
             try
             {

@@ -1,10 +1,20 @@
+using System;
+using System.IO;
+using AbLog.Commons.Interfaces;
+
 namespace AccountAlarm.Common.Logger
 {
-    public class AccountAlarmLogger
+    public class AccountAlarmLogger : IAbLog
     {
         private static readonly object _lock = new object();
 
         private static AccountAlarmLogger _instance;
+
+        /// <summary>
+        /// Every entry is appended to this file in the user's application data folder.
+        /// </summary>
+        public static string LogFile => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AccountAlarm", "AccountAlarm.log");
 
         public static AccountAlarmLogger Instance
         {
@@ -24,6 +34,25 @@ namespace AccountAlarm.Common.Logger
                     }
                 }
                 return _instance;
+            }
+        }
+
+        public void Info(string message) => Write("INFO", message);
+
+        public void Debug(string message) => Write("DEBUG", message);
+
+        public void Error(string message) => Write("ERROR", message);
+
+        public void Error(Exception exception) => Write("ERROR", exception.ToString());
+
+        public void Error(string message, Exception exception) => Write("ERROR", message + ": " + exception);
+
+        private static void Write(string level, string message)
+        {
+            lock (_lock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(LogFile));
+                File.AppendAllText(LogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {level} {message}{Environment.NewLine}");
             }
         }
     }
