@@ -30,7 +30,7 @@ namespace AccountAlarm.Model.HaveIBeenPwned
         /// <returns></returns>
         static RestClient SetupRestClient()
         {
-            return new RestClient(@"https://hackcheck.example/api/v1/")
+            return new RestClient(Environment.GetEnvironmentVariable("ACCOUNTALARM_API_URL") ?? @"https://hackcheck.example/api/v1/")
             {
                 UserAgent = _userAgent,
                 Timeout = _timeout,

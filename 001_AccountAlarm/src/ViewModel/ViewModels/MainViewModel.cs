@@ -13,17 +13,14 @@ using System.Windows.Input;
 using System.Windows.Media;
 using AbCommons.Commands;
 using AbCommons.Extensions;
-using AbCommons.Extensions.System.Threading.Tasks;
 using AbCommons.ViewModels;
 using AbDefault;
 using AbLog.Commons.Interfaces;
 using AccountAlarm.Helper;
-using AccountAlarm.Logging;
 using AccountAlarm.Model;
 using AccountAlarm.Model.HaveIBeenPwned;
 using AccountAlarm.Model.Storage;
 using AccountAlarm.View.Views;
-using AccountAlarm.ViewModel.Commands;
 using Timer = System.Timers.Timer;
 
 namespace AccountAlarm.ViewModel.ViewModels
