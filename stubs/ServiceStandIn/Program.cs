@@ -61,7 +61,7 @@ namespace ServiceStandIn
                 while (true)
                 {
                     HttpListenerContext context = await _listener.GetContextAsync();
-                    var answer = Task.Run(() => Answer(context));
+                    _ = Task.Run(() => Answer(context));
                 }
             });
         }

@@ -99,7 +99,7 @@ namespace AccountAlarm.Model
                 .Select(breach => new BreachViewModel(mailViewModel, breach) { IgnoreBreach = mailViewModel.IgnoredBreaches.Contains(breach.GetHashCode()) })
                 .ToList();
             mailViewModel.Breaches = breachViewModels;
-            mailViewModel.DataCategories = breachViewModels.SelectMany(x => x.DataCategories).Distinct().OrderByDescending(x => (int) x).ToList();
+            mailViewModel.DataCategories = DataCategory.RetrieveDataCategories(breaches.SelectMany(x => x.DataClasses).ToList());
             mailViewModel.DownloadDone = true;
             if (AbstractApplication.Language.IsGermanSelected)
                 await TranslateBreaches(breachViewModels, mailViewModel);

@@ -17,7 +17,7 @@ namespace AccountAlarm.Model.Storage
         private static readonly object _lock = new object();
         private static StoredData _data;
 
-        public static string FilePath => Path.Combine(
+        private static string FilePath => Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AccountAlarm", "storage.json");
 
         private static StoredData Data
