@@ -96,23 +96,25 @@ namespace AccountAlarm.HaveIBeenPwnedApi
                 }
                 // A protocol error still carries the server response, so 404 and 429 are mapped to
                 // the same errors as the success path; with no response the original exception is
-                // rethrown.
-                HttpWebResponse errorResponse = ex.Response as HttpWebResponse;
-                if (errorResponse == null)
+                // rethrown. The response is closed on the way out, so its connection is released.
+                using (HttpWebResponse errorResponse = ex.Response as HttpWebResponse)
                 {
-                    throw ex;
-                }
-                if (errorResponse.StatusCode == HttpStatusCode.NotFound)
-                {
-                    throw new NotFoundException();
-                }
-                if ((int)errorResponse.StatusCode == 429)
-                {
-                    throw new TooManyRequestsException("There have been to many requests in a short amount of time");
-                }
-                else
-                {
-                    throw ex;
+                    if (errorResponse == null)
+                    {
+                        throw ex;
+                    }
+                    if (errorResponse.StatusCode == HttpStatusCode.NotFound)
+                    {
+                        throw new NotFoundException();
+                    }
+                    if ((int)errorResponse.StatusCode == 429)
+                    {
+                        throw new TooManyRequestsException("There have been to many requests in a short amount of time");
+                    }
+                    else
+                    {
+                        throw ex;
+                    }
                 }
             }
             catch (Exception e)
