@@ -103,9 +103,8 @@ namespace AccountAlarm.EmailScanner
                     // If the Access Limit is reached, cooldown 10s
                     log.Info("CheckMail #2");
                     await Task.Delay(10000, token);
-                    // Retry by running a nested check loop with the same token. It only returns
-                    // once that token is cancelled.
-                    await CheckMail(log, mailToCheck, token);
+                    // Retry with the next pass of this loop.
+                    continue;
                 }
                 catch (NotFoundException)
                 {
@@ -116,6 +115,8 @@ namespace AccountAlarm.EmailScanner
                 catch (Exception e)
                 {
                     log.Error("CheckMail #4", e);
+                    // A failed lookup is not reported as a clean result either.
+                    model = null;
                 }
                 if (model != null)
                 {

@@ -79,6 +79,23 @@ namespace AccountAlarmTests
         }
 
         [Fact]
+        public async Task ScannerReportsNothingWhenTheLookupFails()
+        {
+            // The translation path answers with an object, not a list of breaches.
+            Environment.SetEnvironmentVariable("ACCOUNTALARM_API_V2_URL", StandIn.Url + "translate?mail=");
+            try
+            {
+                await Scanner.Instance.AddMailToScan(AccountAlarmLogger.Instance, "alice@example.com");
+                Assert.False(_reports.TryTake(out _, 3000));
+            }
+            finally
+            {
+                Scanner.Instance.CancelAllTasks();
+                Environment.SetEnvironmentVariable("ACCOUNTALARM_API_V2_URL", StandIn.Url + "api/v2/");
+            }
+        }
+
+        [Fact]
         public async Task ScannerCoolsDownOnTooManyRequestsAndStopsWhenCancelled()
         {
             StandIn.AwaitRateLimit();
