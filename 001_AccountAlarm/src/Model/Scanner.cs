@@ -98,6 +98,7 @@ namespace AccountAlarm.Model
             List<BreachViewModel> breachViewModels = breaches
                 .Select(breach => new BreachViewModel(mailViewModel, breach) { IgnoreBreach = mailViewModel.IgnoredBreaches.Contains(breach.GetHashCode()) })
                 .ToList();
+            mailViewModel.Breaches.ForEach(breach => breach.Dispose());
             mailViewModel.Breaches = breachViewModels;
             mailViewModel.DataCategories = DataCategory.RetrieveDataCategories(breaches.SelectMany(x => x.DataClasses).ToList());
             mailViewModel.DownloadDone = true;

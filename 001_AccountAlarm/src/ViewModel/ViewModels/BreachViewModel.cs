@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -14,7 +15,7 @@ using AbLanguage.Model;
 
 namespace AccountAlarm.ViewModel.ViewModels
 {
-    public class BreachViewModel : BaseViewModel
+    public class BreachViewModel : BaseViewModel, IDisposable
     {
         private readonly MailViewModel _mailViewModel;
         private readonly HaveIBeenPwnedDtoV2 _model;
@@ -86,6 +87,14 @@ namespace AccountAlarm.ViewModel.ViewModels
         {
             InvokePropertyChanged(nameof(IsGermanSelected));
             ShowOriginalDescription = !IsGermanSelected;
+        }
+
+        /// <summary>
+        /// Detaches the language handler once the breach is replaced or its address removed.
+        /// </summary>
+        public void Dispose()
+        {
+            AbstractApplication.Language.LanguageChanged -= OnLanguageChanged;
         }
 
         public void ShowOriginalDescriptionLogic(object obj)

@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using AbCommons.Commands;
 using AbCommons.Extensions;
 using AbCommons.ViewModels;
@@ -221,10 +222,11 @@ namespace AccountAlarm.ViewModel.ViewModels
         private void Init()
         {
             LoadingData = true;
-            // The handler is attached after the collection is built, so it only sees items added
-            // or removed later.
+            // The handler sees items added or removed later; the stored ones are attached here.
             AccountsToCheck = new ObservableCollection<MailViewModel>(StorageHelper.GetMailViewModels());
             AccountsToCheck.CollectionChanged += AccountsChanged;
+            foreach (MailViewModel mailCheckModel in AccountsToCheck)
+                mailCheckModel.PropertyChanged += MailCheckModel_PropertyChanged;
             AbstractApplication.Language.LanguageChanged += LanguageChanged;
         }
 
@@ -315,9 +317,10 @@ namespace AccountAlarm.ViewModel.ViewModels
             }
 
             // Key presses are routed to Mw_PreviewKeyDown while a popup is open. CloseDialog
-            // detaches the handler again.
+            // detaches the handler again; it is attached once, however the popup was closed.
             if (Application.Current.MainWindow is View.Windows.MainWindow mw)
             {
+                mw.PreviewKeyDown -= Mw_PreviewKeyDown;
                 mw.PreviewKeyDown += Mw_PreviewKeyDown;
             }
         }
@@ -328,6 +331,7 @@ namespace AccountAlarm.ViewModel.ViewModels
 
             if (Application.Current.MainWindow is View.Windows.MainWindow mw)
             {
+                mw.PreviewKeyDown -= Mw_PreviewKeyDown;
                 mw.PreviewKeyDown += Mw_PreviewKeyDown;
             }
         }
@@ -458,6 +462,7 @@ namespace AccountAlarm.ViewModel.ViewModels
                 Scanner.Instance.CancelTaskByMail(mcm.Email);
             }
 
+            mcm.Breaches.ForEach(breach => breach.Dispose());
             AccountsToCheck.Remove(mcm);
             StorageHelper.SetEmailAddresses(AccountsToCheck.ToList());
         }
@@ -539,7 +544,7 @@ namespace AccountAlarm.ViewModel.ViewModels
             Task.Factory.StartNew(async () => 
             { 
                 await Scanner.Instance.InitializeScanForMail(AbstractApplication.Log, mailViewModel, true);
-            }).LogExceptions(AbstractApplication.Log);
+            }).Unwrap().LogExceptions(AbstractApplication.Log);
 
             // The code input is reset so the next address starts with an empty, valid-looking
             // field.
@@ -653,8 +658,9 @@ namespace AccountAlarm.ViewModel.ViewModels
                     UpdateGlobalBreaches();
 
                     // An empty account list also gives green, because All is true on an empty
-                    // sequence.
-                    IndicatorBarStyle = AccountsToCheck.All(y => y.AllBreachesIgnored())
+                    // sequence. The accounts are read on the UI thread, which adds and removes them;
+                    // Dispose's cancel ends a wait for it.
+                    IndicatorBarStyle = Application.Current.Dispatcher.Invoke(() => AccountsToCheck.All(y => y.AllBreachesIgnored()), DispatcherPriority.Normal, _refreshToken.Token)
                         ? (Style) Application.Current.TryFindResource("GreenBackground")
                         : (Style) Application.Current.TryFindResource("RedBackground");
                 }
