@@ -56,12 +56,12 @@ namespace AccountAlarm.ViewModel.ViewModels
         /// Overwrites EMail and Description on the shared model, so the DTO passed in keeps the
         /// stripped text after construction.
         /// </summary>
-        public BreachViewModel(MailViewModel mailCheckModel, HaveIBeenPwnedDtoV2 model)
+        public BreachViewModel(MailViewModel mailViewModel, HaveIBeenPwnedDtoV2 model)
         {
-            _mailViewModel = mailCheckModel;
+            _mailViewModel = mailViewModel;
 
             _model = model;
-            _model.EMail = mailCheckModel.Email;
+            _model.EMail = mailViewModel.Email;
             _model.Description = GeneralHelper.StripHtml(model.Description);
 
             // Categories are derived once from DataClasses and are not refreshed if the model

@@ -34,7 +34,7 @@ namespace AccountAlarm.ViewModel.ViewModels
     public class MainViewModel : BaseViewModel, IDisposable
     {
         private readonly CancellationTokenSource _refreshToken;
-        private readonly Task _refreshtask;
+        private readonly Task _refreshTask;
         private const int MaxEmailAddresses = 3;
         private string _requestedEmail;
         private bool _checkNumberUserInputValid;
@@ -214,7 +214,7 @@ namespace AccountAlarm.ViewModel.ViewModels
             InitGlobalStats();
             // The refresh loop starts last, after Init and InitGlobalStats, because it reads
             // AccountsToCheck and the stored breach data.
-            _refreshtask = Task.Factory.StartNew(RefreshData, _refreshToken.Token);
+            _refreshTask = Task.Factory.StartNew(RefreshData, _refreshToken.Token);
         }
 
         #region Init
@@ -225,8 +225,8 @@ namespace AccountAlarm.ViewModel.ViewModels
             // The handler sees items added or removed later; the stored ones are attached here.
             AccountsToCheck = new ObservableCollection<MailViewModel>(StorageHelper.GetMailViewModels());
             AccountsToCheck.CollectionChanged += AccountsChanged;
-            foreach (MailViewModel mailCheckModel in AccountsToCheck)
-                mailCheckModel.PropertyChanged += MailCheckModel_PropertyChanged;
+            foreach (MailViewModel mailViewModel in AccountsToCheck)
+                mailViewModel.PropertyChanged += MailViewModel_PropertyChanged;
             AbstractApplication.Language.LanguageChanged += LanguageChanged;
         }
 
@@ -246,22 +246,22 @@ namespace AccountAlarm.ViewModel.ViewModels
         {
             if (e.OldItems != null && e.OldItems.Count > 0)
             {
-                foreach (MailViewModel mailCheckModel in e.OldItems)
+                foreach (MailViewModel mailViewModel in e.OldItems)
                 {
-                    mailCheckModel.PropertyChanged -= MailCheckModel_PropertyChanged;
+                    mailViewModel.PropertyChanged -= MailViewModel_PropertyChanged;
                 }
             }
 
             if (e.NewItems != null && e.NewItems.Count > 0)
             {
-                foreach (MailViewModel mailCheckModel in e.NewItems)
+                foreach (MailViewModel mailViewModel in e.NewItems)
                 {
-                    mailCheckModel.PropertyChanged += MailCheckModel_PropertyChanged;
+                    mailViewModel.PropertyChanged += MailViewModel_PropertyChanged;
                 }
             }
         }
 
-        private void MailCheckModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void MailViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Any change on a single account re-raises the whole collection, so bindings that
             // aggregate over accounts update.
@@ -299,7 +299,7 @@ namespace AccountAlarm.ViewModel.ViewModels
         public void AddNewMail(object obj)
         {
             // Checked before any popup opens, so a full list never shows the entry dialog.
-            if (AccountsToCheck.Count == 3)
+            if (AccountsToCheck.Count == MaxEmailAddresses)
             {
                 ShowTooManyEmailsPopup();
                 return;
@@ -453,17 +453,17 @@ namespace AccountAlarm.ViewModel.ViewModels
 
         public void RemoveEmailAccount(object obj)
         {
-            if (!(obj is MailViewModel mcm)) return;
+            if (!(obj is MailViewModel mailViewModel)) return;
 
-            if (!String.IsNullOrWhiteSpace(mcm.Email))
+            if (!String.IsNullOrWhiteSpace(mailViewModel.Email))
             {
                 // The running scan for this address is cancelled before the account is removed,
                 // and the reduced list is saved afterwards.
-                Scanner.Instance.CancelTaskByMail(mcm.Email);
+                Scanner.Instance.CancelTaskByMail(mailViewModel.Email);
             }
 
-            mcm.Breaches.ForEach(breach => breach.Dispose());
-            AccountsToCheck.Remove(mcm);
+            mailViewModel.Breaches.ForEach(breach => breach.Dispose());
+            AccountsToCheck.Remove(mailViewModel);
             StorageHelper.SetEmailAddresses(AccountsToCheck.ToList());
         }
 
@@ -578,9 +578,9 @@ namespace AccountAlarm.ViewModel.ViewModels
                 _refreshToken.Cancel();
                 // Waits for the loop to see the cancellation, which can take up to one sleep of a
                 // second, before the token it polls is disposed.
-                _refreshtask.Wait();
+                _refreshTask.Wait();
                 _refreshToken.Dispose();
-                _refreshtask.Dispose();
+                _refreshTask.Dispose();
                 AbstractApplication.Log.Info("Dispose! - done");
             }
         }
