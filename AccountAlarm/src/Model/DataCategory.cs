@@ -32,7 +32,7 @@ namespace AccountAlarm.Model
             return dataClasses
                 .Select(x => _categories.TryGetValue(x, out DataCategoryEnum category) ? category : DataCategoryEnum.Diverse)
                 .Distinct()
-                .OrderByDescending(x => (int) x)
+                .OrderByDescending(x => x)
                 .ToList();
         }
     }

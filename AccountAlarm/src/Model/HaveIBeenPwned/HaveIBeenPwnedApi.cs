@@ -121,9 +121,7 @@ namespace AccountAlarm.Model.HaveIBeenPwned
             {
                 // Splits on any of CRLF, CR or LF so the result is the same whatever line endings
                 // the service sends.
-                string[] resultHashes = Regex.Split(response.Content, @"\r\n|\r|\n");
-                return resultHashes;
-                
+                return Regex.Split(response.Content, @"\r\n|\r|\n");
             }
             // Every non-200 answer, including 404 and 429, ends up here.
             throw new HaveIBeenPwnedException("Status: " + response.StatusDescription + " "

@@ -196,7 +196,7 @@ namespace AccountAlarm.ViewModel.ViewModels
                 unignoredDataCategories = unignoredDataCategories.Union(breach.DataCategories).ToList();
             }
 
-            UnignoredDataCategories = unignoredDataCategories.OrderByDescending(x => (int) x).ToList();
+            UnignoredDataCategories = unignoredDataCategories.OrderByDescending(x => x).ToList();
             #endregion
         }
     }
